@@ -10,6 +10,7 @@ using System.Reflection;
 using GALREVAN.Framework.LoggingConfiguration;
 using GALREVAN.Framework.Logging.Business;
 using GALREVAN.Framework.Hangfire;
+using Hangfire;
 
 namespace GALREVAN.CommentService.PublicApis
 {
@@ -56,7 +57,7 @@ namespace GALREVAN.CommentService.PublicApis
             app.UseSwaggerConfig(Configuration);
             app.UseFrameworkLogging(Configuration, contextAccessor);
             app.UseAuthenticationMiddleware();
-            app.UseNoAuthorizedHangfireDashboard();
+            app.UseHangfireDashboard();
             app.UseCommonConfig();
             app.UseEndpoints(endpoints =>
             {

@@ -147,7 +147,7 @@ namespace GALREVAN.Framework.Constants
     {
         public static class UserConstants
         {
-            public static readonly Guid AnonymousUserId = new Guid("00000000-0000-0000-0000-000000000001");
+            public static readonly Guid AnonymousUserId = new("00000000-0000-0000-0000-000000000001");
         }
     }
 }
@@ -166,7 +166,7 @@ namespace GALREVAN.Framework.Logging.Business
     {
         public static void RegisterLoggingComponents(this IServiceCollection services, IConfiguration configuration) => services
             .AddLogging(builder => builder.AddConfiguration(configuration.GetSection("Logging")))
-            .AddHttpLogging(options => { });
+            .AddHttpLogging(_ => { });
 
         public static void UseFrameworkLogging(this IApplicationBuilder app, IConfiguration configuration, IHttpContextAccessor contextAccessor) => app.UseHttpLogging();
     }
@@ -177,8 +177,6 @@ namespace GALREVAN.Framework.Hangfire
     public static class HangfireExtensions
     {
         public static void RegisterHangfireServerComponents(this IServiceCollection services, IConfiguration configuration) => services.AddHangfire(c => c.UseInMemoryStorage()).AddHangfireServer();
-
-        public static void UseNoAuthorizedHangfireDashboard(this IApplicationBuilder app) => app.UseHangfireDashboard("/hangfire", new DashboardOptions { Authorization = [] });
     }
 }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Net;
 using System.Net.Http;
 using System.Net.Http.Json;
 using System.Text.Json.Nodes;
@@ -18,10 +19,11 @@ namespace GALREVAN.CommentService.PublicApis.Tests
         private readonly Guid _applicationId = Guid.NewGuid();
         private readonly HttpClient _client;
         private readonly CommentDbContext _context;
+        private readonly WebApplicationFactory<Startup> _factory;
 
         public PublicCommentTests(WebApplicationFactory<Startup> factory)
         {
-            _client = factory.CreateClient();
+            _client = (_factory = factory).CreateClient();
             _client.DefaultRequestHeaders.Add("ApplicationId", _applicationId.ToString());
             _context = factory.Services.CreateScope().ServiceProvider.GetRequiredService<CommentDbContext>();
         }
@@ -59,9 +61,10 @@ namespace GALREVAN.CommentService.PublicApis.Tests
         }
 
         [Fact]
-        public async Task DashboardOpensWithoutSignIn()
+        public async Task DashboardOpensOnlyLocally()
         {
-            (await _client.GetAsync("/hangfire")).EnsureSuccessStatusCode();
+            var local = await _factory.Server.SendAsync(c => { c.Request.Path = "/hangfire"; c.Connection.RemoteIpAddress = IPAddress.Loopback; });
+            Assert.Equal((200, 401), (local.Response.StatusCode, (int)(await _client.GetAsync("/hangfire")).StatusCode));
         }
     }
 }
