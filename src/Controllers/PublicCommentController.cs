@@ -47,7 +47,7 @@ namespace GALREVAN.CommentService.PublicApis.Controllers
                                                         [FromQuery] string queryString = "{ }",
                                                         [FromQuery] string filter = "")
         {
-            var ax = await ExecuteFunction(async (Guid? applicationId) =>
+            return await ExecuteFunction(async (Guid? applicationId) =>
             {
                 if (applicationId.HasValue && applicationId.Value == Guid.Empty)
                 {
@@ -99,14 +99,13 @@ namespace GALREVAN.CommentService.PublicApis.Controllers
                
                 return res;
             });
-            return ax;
         }
 
         [HttpPost]
         [ProducesResponseType(typeof(ResponseObject<CommentEntity>), StatusCodes.Status200OK)]
         public virtual async Task<IActionResult> Create([FromBody] PublicCommentRequestModel model)
         {
-            var ax = await ExecuteFunction(async (Guid? applicationId) =>
+            return await ExecuteFunction(async (Guid? applicationId) =>
             {
                 if (applicationId.HasValue && applicationId.Value == Guid.Empty)
                 {
@@ -124,7 +123,6 @@ namespace GALREVAN.CommentService.PublicApis.Controllers
             
                 return result;
             });
-            return ax;
         }
     }
 }
