@@ -77,7 +77,7 @@ namespace GALREVAN.CommentService.PublicApis.Controllers
 
                 query.IsPublish = true;
                 var result = await _commentService.GetAllAsync(applicationId.Value, query);
-                var res = new Pagination<CommentResponseModel>
+                return new Pagination<CommentResponseModel>
                 {
                     CurrentPage = result.CurrentPage,
                     PageSize = result.PageSize,
@@ -96,8 +96,6 @@ namespace GALREVAN.CommentService.PublicApis.Controllers
                         return commentResponseModel;
                     })
                 };
-               
-                return res;
             });
         }
 
@@ -119,9 +117,7 @@ namespace GALREVAN.CommentService.PublicApis.Controllers
                 var entity = ignoreMapper.Map<CommentRequestModel, CommentEntity>(model);
                 entity.IsPublish = false;
                 var requestUser = RequestUserUtils.CreateRequestUser((Guid)applicationId, Constants.UserConstants.AnonymousUserId);
-                var result = await _commentService.SaveAsync((Guid)applicationId, entity, requestUser);
-            
-                return result;
+                return await _commentService.SaveAsync((Guid)applicationId, entity, requestUser);
             });
         }
     }
